@@ -10,10 +10,10 @@ namespace Braroro.Elvovia.TC.ODManager
 
     public class CoreService : HostedServiceBase
     {
-        private readonly DataManager dataManager;
+        private readonly IDataManager dataManager;
         private readonly IODManagerConfig config;
 
-        public CoreService(DataManager dataManager, IODManagerConfig config)
+        public CoreService(IDataManager dataManager, IODManagerConfig config)
         {
             this.dataManager = dataManager ?? throw new ArgumentNullException(nameof(dataManager));
             this.config = config ?? throw new ArgumentNullException(nameof(config));

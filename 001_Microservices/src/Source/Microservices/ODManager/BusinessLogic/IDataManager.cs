@@ -1,0 +1,7 @@
+namespace Braroro.Elvovia.TC.ODManager.BusinessLogic
+{
+    public interface IDataManager
+    {
+        void ProcessData();
+    }
+}
