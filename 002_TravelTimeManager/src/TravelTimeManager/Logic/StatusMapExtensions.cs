@@ -16,6 +16,17 @@ namespace Braroro.Elvovia.TC.Omnia.TravelTimeManager.Logic
     static class StatusMapExtensions
     {
         /// <summary>
+        /// From statusMap return the nodes and paths of each asset that has them
+        /// </summary>
+        /// <param name="statusMap"></param>
+        /// <param name="assets"></param>
+        /// <returns></returns>
+        public static Dictionary<string, Dictionary<uint, PathDto[]>> GetLogicalNodes(this IStatusMap statusMap, IEnumerable<string> assets)
+            => assets.Distinct().Select(asset => new { asset, nodes = statusMap.GetLogicalNodes(asset) })
+                .Where(a => a.nodes.Count > 0)
+                .ToDictionary(a => a.asset, a => a.nodes);
+
+        /// <summary>
         /// From statusMap return the nodes and paths of an asset
         /// </summary>
         /// <param name="statusMap"></param>

@@ -1,0 +1,16 @@
+using Braroro.Elvovia.TC.Libs.Abstractions.Config;
+using Braroro.Elvovia.TC.Libs.Abstractions.Util;
+
+namespace Braroro.Elvovia.TC.Omnia.TravelTimeManager.Config
+{
+    [ConfigSection("ProcessTask")]
+    public class ProcessTaskConfig : IProcessTaskConfig
+    {
+        public bool Enabled { get; set; }
+        public TimerOptions Timer { get; set; }
+        public int MaxDegreeOfParallelism { get; set; }
+        public int SendSize { get; set; }
+        public string[] OutcomingQueues { get; set; }
+        public int MinutesExpiredData { get; set; }
+    }
+}
