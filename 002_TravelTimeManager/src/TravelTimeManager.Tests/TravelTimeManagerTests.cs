@@ -109,6 +109,51 @@ namespace Braroro.Elvovia.TC.Omnia.TravelTimeManager.Tests
             Assert.Equal(new[] { "P12" }, nodes["DU2"][2].Select(p => p.Uid));
         }
 
+        [Fact]
+        public void RecoveryTaskSendsAStoredUnsentTravelTimeOnceItsQueueCanBeWritten()
+        {
+            Directory.CreateDirectory("Broker");
+            File.WriteAllText("Broker/TravelTimeRecovery", "a file where the queue's folder goes: sending fails");
+            var travelTime = new TravelTimeDto { PathUid = "RECOVERY", VehicleTag = "RECOVERY", IsValid = true };
+            travelTimes.AddRange(new[] { travelTime });
+
+            Thread.Sleep(6000);
+            Assert.False(travelTimes.GetAll(t => t.Id == travelTime.Id).Single().IsSend);
+
+            File.Delete("Broker/TravelTimeRecovery");
+            Until(() => travelTimes.GetAll(t => t.Id == travelTime.Id).Single().IsSend);
+            Assert.Equal(new[] { "RECOVERY" }, Sent("TravelTimeRecovery").Select(m => m.AssociatedAsset));
+        }
+
+        [Fact]
+        public void CleanTaskDeletesTheRowsCreatedBeforeTheExpiry()
+        {
+            var old = DateTime.UtcNow.AddHours(-25);
+            samples.AddRange(new[] { new SampleDto { Tag = "CLEAN", IsProcess = true, Created = old }, new SampleDto { Tag = "CLEAN", IsProcess = true } });
+            passes.AddRange(new[] { new VehicleTagDto { Tag = "CLEAN", Created = old }, new VehicleTagDto { Tag = "CLEAN" } });
+            travelTimes.AddRange(new[] { new TravelTimeDto { VehicleTag = "CLEAN", Created = old }, new TravelTimeDto { VehicleTag = "CLEAN" } });
+
+            Until(() => new[]
+            {
+                samples.GetAll(s => s.Tag == "CLEAN").Select(s => s.Created),
+                passes.GetAll(p => p.Tag == "CLEAN").Select(p => p.Created),
+                travelTimes.GetAll(t => t.VehicleTag == "CLEAN").Select(t => t.Created),
+            }.All(created => created.Count() == 1 && created.Single() > old));
+        }
+
+        [Fact]
+        public void ProcessWritesTheRouteOfEachTagAndOldRoutesAreCleared()
+        {
+            Receive(("DU1", "KML", 0), ("DU3", "KML", 5));
+
+            Until(() => File.Exists("Kml/KML.kml") && File.ReadAllText("Kml/KML.kml").Contains("</kml>"));
+            var kml = File.ReadAllText("Kml/KML.kml");
+            Assert.Equal(2, kml.Split("<Point>").Length - 1);
+            Assert.Contains("<LineString>\n        <coordinates>-3.7038,40.4168 -3.6738,40.4368</coordinates>", kml.Replace("\r", ""));
+            Assert.Contains("Entry north", File.ReadAllText("Kml/Nodes.kml"));
+            Assert.False(File.Exists("Kml/OLD.kml"));
+        }
+
         /// <summary>
         /// Drops a message of VehicleTag measurements into the incoming queue: detection unit, tag, seconds after T0
         /// </summary>
