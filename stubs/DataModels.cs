@@ -13,7 +13,6 @@ namespace Braroro.Elvovia.TC.Libs.DataModels
 
     public enum DataSourceType
     {
-        DetectionUnit,
         ODManager,
         TravelTimeManager,
     }
@@ -21,7 +20,6 @@ namespace Braroro.Elvovia.TC.Libs.DataModels
     public enum SampleType
     {
         Quantity,
-        VehicleTag,
         TravelTime,
         Speed,
     }
