@@ -101,15 +101,17 @@ namespace Braroro.Elvovia.Libs.DataPersistence.SQLite
         {
             lock (SQLiteContext.Sync)
             {
-                var key = string.Join("|", keys);
-                var row = this.Read().FirstOrDefault(r => r.Key == key);
-                var item = row.Key != null ? row.Item : create();
-                if (row.Key != null)
+                var added = false;
+                var item = this.GetOrAdd(keys, () =>
+                {
+                    added = true;
+                    return create();
+                });
+                if (!added)
                 {
                     update(item);
+                    this.AddRange(new[] { item });
                 }
-
-                this.AddRange(new[] { item });
             }
         }
 

@@ -37,7 +37,7 @@ namespace Braroro.Elvovia.TC.Libs.Messaging
         private Timer poll;
         private int polling;
 
-        public FolderMessageBroker(string folder) => this.folder = folder ?? "Broker";
+        public FolderMessageBroker(string folder) => this.folder = folder;
 
         public event EventHandler<MessageEventArgs> MessageReceived;
 
