@@ -294,13 +294,13 @@ namespace Braroro.Elvovia.TC.Omnia.TravelTimeManager.Tasks
         private TravelTimeDto[] Send(IEnumerable<TravelTimeDto> travelTimes)
         {
             var sended = new ConcurrentBag<TravelTimeDto>();
-            var pp = new ParallelOptions
+            var parallelOptions = new ParallelOptions
             {
                 MaxDegreeOfParallelism = config.MaxDegreeOfParallelism,
             };
 
             //split into chuncks
-            Parallel.ForEach(travelTimes.Chunk(config.SendSize), pp, item =>
+            Parallel.ForEach(travelTimes.Chunk(config.SendSize), parallelOptions, item =>
             {
                 if (messageBroker.Send(config.OutcomingQueues,
                     new MeasurementCollection(item.ToMeasurements(srvConfig.SystemId))))
